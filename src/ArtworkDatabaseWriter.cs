@@ -56,7 +56,7 @@ internal sealed partial class ArtworkDatabaseWriter : DeviceTaskBase
 			image = FindImageForTrack(track);
 			if (image != null)
 			{
-				foreach (IPodImageFormat format in image.Formats)
+				foreach (IPodImageFormat format in image.ImageFormats)
 				{
 					track.Artwork.Add(format);
 				}

@@ -120,14 +120,14 @@ internal sealed partial class ArtworkFormatConfigReader : IDeviceInfo
 	/// <param name="xDoc"></param>
 	private void Parse(XmlDocument xDoc)
 	{
-		XmlNode node = xDoc.SelectSingleNode("/key[.='SerialNumber']");
+		XmlNode node = xDoc.SelectSingleNode("//key[.='SerialNumber']/following-sibling::*[1]");
 		m_serialNumberForHashing = node.InnerText;
 
-		node = xDoc.SelectSingleNode("/key[.='fw-version']/string");
+		node = xDoc.SelectSingleNode("//key[.='fw-version']/following-sibling::*[1]");
 		m_fwVersion = node.InnerText;
 		Trace.WriteLine("iPod's firmware version is: " + m_fwVersion);
 
-		node = xDoc.SelectSingleNode("/key[.='VisualByteDepth']/integer");
+		node = xDoc.SelectSingleNode("//key[.='VisualByteDepth']/following-sibling::*[1]");
 		m_visualByteDepth = int.Parse(node.InnerText);
 		Trace.WriteLine("VisualByteDepth: " + m_visualByteDepth);
 
@@ -147,11 +147,11 @@ internal sealed partial class ArtworkFormatConfigReader : IDeviceInfo
 		}
 		else
 		{
-			node = xDoc.SelectSingleNode("/key[.='AppleProRes']");
+			node = xDoc.SelectSingleNode("//key[.='AppleProRes']/following-sibling::array[1]");
 			// Formats from the first container are stored without size; the second container keeps
 			// width and height.
 			ParseArtworkFormatContainer(node, _supportedArtworkFormats, false);
-			node = xDoc.SelectSingleNode("/key[.='CoverArtFormats']");
+			node = xDoc.SelectSingleNode("//key[.='CoverArtFormats']/following-sibling::array[1]");
 			ParseArtworkFormatContainer(node, _chapterImageFormats, true);
 		}
 	}

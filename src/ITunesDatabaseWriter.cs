@@ -230,7 +230,7 @@ internal partial class ITunesDatabaseWriter
 			List<long> changedTrackIds = new List<long>();
 			// Tracks are added only if missing and removed only if no longer listed, so unchanged
 			// membership causes no writes.
-			foreach (Track track in playlist.Tracks)
+			foreach (Track track in playlist.TrackRefs)
 			{
 				if (!storedTrackIds.Contains(track.DBId))
 				{
