@@ -99,11 +99,6 @@ namespace CALMETIX.Parsers.Artwork
 	/// </summary>
 	public class IPodImageFormat : BaseDatabaseElement
 	{
-		public ushort Height
-		{
-			get { return _data.ReadUInt16(_offset + 32); }
-		}
-
 		public ushort Width
 		{
 			get { return _data.ReadUInt16(_offset + 34); }
