@@ -27,9 +27,15 @@ internal sealed partial class ArtworkDatabaseWriter : DeviceTaskBase
 				tempPath = Path.GetTempFileName();
 				File.WriteAllBytes(tempPath, DefaultArtworkData.GetEmptyDatabase());
 				// The artwork folder must exist before the copy, since a fresh device may lack it.
-				m_ipod.FileSystem.CreateDirectory(m_ipod.FileSystem.ArtworkFolderPath);
-				m_ipod.FileSystem.CopyFileToDevice(tempPath, FilePath);
-				File.Delete(tempPath);
+				try
+				{
+					m_ipod.FileSystem.CreateDirectory(m_ipod.FileSystem.ArtworkFolderPath);
+					m_ipod.FileSystem.CopyFileToDevice(tempPath, FilePath);
+				}
+				finally
+				{
+					File.Delete(tempPath);
+				}
 			}
 			else
 			{

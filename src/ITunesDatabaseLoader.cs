@@ -52,31 +52,35 @@ internal sealed partial class ITunesDatabaseLoader : DeviceTaskBase
 			// thread.
 			Application.DoEvents();
 		}
-		System.Diagnostics.Stopwatch timer = new System.Diagnostics.Stopwatch();
-		timer.Start();
-		// Files ending in iTunesCDB are read with a different root type; the choice is by name
-		// only.
-		if (FilePath.EndsWith("iTunesCDB"))
+		try
 		{
-			m_root = new PlainDatabaseRoot();
+			System.Diagnostics.Stopwatch timer = new System.Diagnostics.Stopwatch();
+			timer.Start();
+			// Files ending in iTunesCDB are read with a different root type; the choice is by name
+			// only.
+			if (FilePath.EndsWith("iTunesCDB"))
+			{
+				m_root = new PlainDatabaseRoot();
+			}
+			else
+			{
+				m_root = new iTunesDBRoot();
+			}
+			RebuildElement(m_root);
+			timer.Stop();
+			Trace.WriteLine(t.he(-1842942759) + DatabaseName + t.he(-1842942733) + m_root.VersionNumber);
+
+			// Get first child
+			TrackListElement trackList = (TrackListElement)m_root.GetDatasetOfType(PlaylistKind.TrackList).GetElement();
+			m_trackDataset = trackList.GetTrackList();
+
+			m_playlistDataset = m_root.GetPlaylistList();
+			// Playlist tracks are resolved after the track list is loaded, so this order must stay.
+			m_playlistDataset.BuildPlaylistTracks();
 		}
-		else
+		finally
 		{
-			m_root = new iTunesDBRoot();
+			if (splash != null) splash.CloseWindow();
 		}
-		RebuildElement(m_root);
-		timer.Stop();
-		Trace.WriteLine(t.he(-1842942759) + DatabaseName + t.he(-1842942733) + m_root.VersionNumber);
-
-		// Get first child
-		TrackListElement trackList = (TrackListElement)m_root.GetDatasetOfType(PlaylistKind.TrackList).GetElement();
-		m_trackDataset = trackList.GetTrackList();
-
-		m_playlistDataset = m_root.GetPlaylistList();
-		// Playlist tracks are resolved after the track list is loaded, so this order must stay.
-		m_playlistDataset.BuildPlaylistTracks();
-
-		// Close runs only on success; an exception during parsing leaves the window open.
-		if (splash != null) splash.CloseWindow();
 	}
 }

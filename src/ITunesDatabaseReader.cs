@@ -40,10 +40,8 @@ internal sealed class ITunesDatabaseReader : ITunesDatabaseWriter
 						record.SetId(id);
 						record.SetName(reader.GetString(1));
 						albumRecords.Add(record);
-						// Only albums with a name move the next album index, unlike the other
-						// tables where every row counts.
-						nextAlbumIndex = id + 1;
 					}
+					nextAlbumIndex = id + 1;
 				}
 			}
 		}

@@ -180,6 +180,7 @@ internal partial class ITunesDatabaseWriter
 	{
 		Trace.WriteLine(t.he(-1842954621));
 		SQLiteCommand selectTracksCommand = new SQLiteCommand(t.he(-1842954925), libraryConnection);
+		selectTracksCommand.Parameters.Add(new SQLiteParameter(t.he(-1842960372)));
 
 		SQLiteCommand addTrackCommand = new SQLiteCommand(t.he(-1842954987), libraryConnection);
 		addTrackCommand.Parameters.Add(new SQLiteParameter(t.he(-1842957283)));
@@ -189,100 +190,96 @@ internal partial class ITunesDatabaseWriter
 		removeTrackCommand.Parameters.Add(new SQLiteParameter(t.he(-1842957283)));
 		removeTrackCommand.Parameters.Add(new SQLiteParameter(t.he(-1842954758)));
 
-		SQLiteTransaction transaction = libraryConnection.BeginTransaction();
-
-		foreach (Playlist playlist in playlists)
+		using (SQLiteTransaction transaction = libraryConnection.BeginTransaction())
 		{
-			// Each playlist is inserted if its id is unknown, otherwise only renamed.
-			long count = 0L;
-			using (SQLiteCommand countCommand = new SQLiteCommand(t.he(-1842955187), libraryConnection))
+			foreach (Playlist playlist in playlists)
 			{
-				countCommand.Parameters.AddWithValue(t.he(-1842960372), (long)playlist.GetDbId());
-				count = (long)countCommand.ExecuteScalar();
+				// Each playlist is inserted if its id is unknown, otherwise only renamed.
+				long count = 0L;
+				using (SQLiteCommand countCommand = new SQLiteCommand(t.he(-1842955187), libraryConnection))
+				{
+					countCommand.Parameters.AddWithValue(t.he(-1842960372), (long)playlist.GetDbId());
+					count = (long)countCommand.ExecuteScalar();
+				}
+
+				if (count == 0L)
+				{
+					InsertPlaylist(playlist);
+				}
+				else
+				{
+					using (SQLiteCommand renameCommand = new SQLiteCommand(t.he(-1842955257), libraryConnection))
+					{
+						renameCommand.Parameters.AddWithValue(t.he(-1842960372), (long)playlist.GetDbId());
+						renameCommand.Parameters.AddWithValue(t.he(-1842954641), playlist.Name);
+						renameCommand.ExecuteNonQuery();
+					}
+				}
+
+				List<long> storedTrackIds = new List<long>();
+				selectTracksCommand.Parameters[t.he(-1842960372)].Value = (long)playlist.GetDbId();
+				using (SQLiteDataReader reader = selectTracksCommand.ExecuteReader())
+				{
+					while (reader.Read())
+					{
+						storedTrackIds.Add(reader.GetInt64(0));
+					}
+				}
+
+				List<long> changedTrackIds = new List<long>();
+				// Tracks are added only if missing and removed only if no longer listed, so unchanged
+				// membership causes no writes.
+				foreach (Track track in playlist.TrackRefs)
+				{
+					if (!storedTrackIds.Contains(track.DBId))
+					{
+						changedTrackIds.Add(track.DBId);
+					}
+				}
+				if (changedTrackIds.Count > 0)
+				{
+					addTrackCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
+					foreach (long trackId in changedTrackIds)
+					{
+						addTrackCommand.Parameters[t.he(-1842957283)].Value = trackId;
+						addTrackCommand.ExecuteNonQuery();
+					}
+				}
+
+				changedTrackIds.Clear();
+				foreach (long trackId in storedTrackIds)
+				{
+					if (!playlist.ContainsTrack(trackId))
+					{
+						changedTrackIds.Add(trackId);
+					}
+				}
+				if (changedTrackIds.Count > 0)
+				{
+					removeTrackCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
+					foreach (long trackId in changedTrackIds)
+					{
+						removeTrackCommand.Parameters[t.he(-1842957283)].Value = trackId;
+						removeTrackCommand.ExecuteNonQuery();
+					}
+				}
 			}
 
-			if (count == 0L)
-			{
-				InsertPlaylist(playlist);
-			}
-			else
-			{
-				using (SQLiteCommand renameCommand = new SQLiteCommand(t.he(-1842955257), libraryConnection))
-				{
-					renameCommand.Parameters.AddWithValue(t.he(-1842960372), (long)playlist.GetDbId());
-					renameCommand.Parameters.AddWithValue(t.he(-1842954641), playlist.Name);
-					renameCommand.ExecuteNonQuery();
-				}
-			}
+			selectTracksCommand.Dispose();
+			addTrackCommand.Dispose();
+			removeTrackCommand.Dispose();
 
-			List<long> storedTrackIds = new List<long>();
-			// AddWithValue runs on every pass of the loop, so the command gathers one more
-			// parameter per playlist.
-			selectTracksCommand.Parameters.AddWithValue(t.he(-1842960372), (long)playlist.GetDbId());
-			using (SQLiteDataReader reader = selectTracksCommand.ExecuteReader())
+			SQLiteCommand deletePlaylistCommand = new SQLiteCommand(t.he(-1842955048), libraryConnection);
+			deletePlaylistCommand.Parameters.Add(new SQLiteParameter(t.he(-1842954758)));
+			foreach (Playlist playlist in device.GetSession().GetDeletedPlaylists())
 			{
-				while (reader.Read())
-				{
-					storedTrackIds.Add(reader.GetInt64(0));
-				}
+				deletePlaylistCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
+				deletePlaylistCommand.ExecuteNonQuery();
 			}
+			deletePlaylistCommand.Dispose();
 
-			List<long> changedTrackIds = new List<long>();
-			// Tracks are added only if missing and removed only if no longer listed, so unchanged
-			// membership causes no writes.
-			foreach (Track track in playlist.TrackRefs)
-			{
-				if (!storedTrackIds.Contains(track.DBId))
-				{
-					changedTrackIds.Add(track.DBId);
-				}
-			}
-			if (changedTrackIds.Count > 0)
-			{
-				addTrackCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
-				foreach (long trackId in changedTrackIds)
-				{
-					addTrackCommand.Parameters[t.he(-1842957283)].Value = trackId;
-					addTrackCommand.ExecuteNonQuery();
-				}
-			}
-
-			changedTrackIds.Clear();
-			foreach (long trackId in storedTrackIds)
-			{
-				if (!playlist.ContainsTrack(trackId))
-				{
-					changedTrackIds.Add(trackId);
-				}
-			}
-			if (changedTrackIds.Count > 0)
-			{
-				removeTrackCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
-				foreach (long trackId in changedTrackIds)
-				{
-					removeTrackCommand.Parameters[t.he(-1842957283)].Value = trackId;
-					removeTrackCommand.ExecuteNonQuery();
-				}
-			}
+			transaction.Commit();
 		}
-
-		selectTracksCommand.Dispose();
-		addTrackCommand.Dispose();
-		removeTrackCommand.Dispose();
-
-		SQLiteCommand deletePlaylistCommand = new SQLiteCommand(t.he(-1842955048), libraryConnection);
-		deletePlaylistCommand.Parameters.Add(new SQLiteParameter(t.he(-1842954758)));
-		foreach (Playlist playlist in device.GetSession().GetDeletedPlaylists())
-		{
-			deletePlaylistCommand.Parameters[t.he(-1842954758)].Value = (long)playlist.GetDbId();
-			deletePlaylistCommand.ExecuteNonQuery();
-		}
-		deletePlaylistCommand.Dispose();
-
-		// The transaction is disposed only after commit; an exception earlier leaves it open
-		// without rollback here.
-		transaction.Commit();
-		transaction.Dispose();
 		Trace.WriteLine(t.he(-1842955437));
 	}
 
