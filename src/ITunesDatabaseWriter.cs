@@ -90,7 +90,7 @@ internal partial class ITunesDatabaseWriter
 	/// Inserts new tracks, updates existing ones and deletes removed ones.
 	/// </summary>
 	/// <param name="tracks">The tracks to write.</param>
-	public void WritePlaylists(List<Track> tracks)
+	public void WriteTracks(List<Track> tracks)
 	{
 		Trace.WriteLine(t.he(-1842956617));
 		// Existing records and next free ids must be loaded before any insert so new ids do not

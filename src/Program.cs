@@ -78,7 +78,7 @@ internal static class Program
 		}
 
 		ITunesDatabaseReader writer = new ITunesDatabaseReader(ipod);
-		writer.WritePlaylists(ipod.Tracks);
+		writer.WriteTracks(ipod.Tracks);
 		writer.WritePlaylists(ipod.Playlists);
 		writer.WriteChecksumFile();
 		writer.CloseAndPushToDevice();
