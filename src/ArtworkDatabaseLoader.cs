@@ -11,7 +11,7 @@ internal sealed partial class ArtworkDatabaseLoader : DeviceTaskBase
     /// <summary>
     /// Reloads the ArtworkDB and assigns all the images in the ArtworkDB to the album list.
     /// </summary>
-    public override void LoadITunesDatabase()
+    public override void LoadDatabase()
     {
         // A missing ArtworkDB is not an error here; the album list is left unset and nothing is
         // logged.

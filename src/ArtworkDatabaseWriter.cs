@@ -12,7 +12,7 @@ internal sealed partial class ArtworkDatabaseWriter : DeviceTaskBase
 	/// <summary>
 	/// Overridden.  Creates the ArtworkDB if it is missing, loads it and adds the stored artwork to the tracks.
 	/// </summary>
-	public override void LoadITunesDatabase()
+	public override void LoadDatabase()
 	{
 		string tempPath;
 		if (!m_ipod.FileSystem.FileExists(FilePath))

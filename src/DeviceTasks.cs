@@ -27,7 +27,7 @@ internal abstract class DeviceTaskBase
 
 	protected string DatabaseName { get; private set; }
 
-	public abstract void LoadITunesDatabase();
+	public abstract void LoadDatabase();
 
 	/// <summary>
 	/// Reads the database file from the device and parses it into the element.

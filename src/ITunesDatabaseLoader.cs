@@ -14,7 +14,7 @@ internal sealed partial class ITunesDatabaseLoader : DeviceTaskBase
 	/// </summary>
 	/// <exception cref="CALMETIX.Exceptions.InvalidIPodDriveException">Thrown when the iTunesDB is missing or empty</exception>
 	/// <exception cref="CALMETIX.Exceptions.ITunesLockException">Thrown when there is a thread holding a lock on iTunesDB</exception>
-	public override void LoadITunesDatabase()
+	public override void LoadDatabase()
 	{
 		if (!m_ipod.FileSystem.FileExists(FilePath))
 		{

@@ -27,12 +27,12 @@ internal static class Program
 			ipod.DeviceInfo = deviceInfo;
 
 			ITunesDatabaseLoader library = new ITunesDatabaseLoader(ipod);
-			library.LoadITunesDatabase();
+			library.LoadDatabase();
 			ipod.Tracks = library.Tracks;
 			ipod.Playlists = library.Playlists;
-			new ArtworkDatabaseWriter(ipod).LoadITunesDatabase();
+			new ArtworkDatabaseWriter(ipod).LoadDatabase();
 			ArtworkDatabaseLoader artwork = new ArtworkDatabaseLoader(ipod);
-			artwork.LoadITunesDatabase();
+			artwork.LoadDatabase();
 
 			foreach (Track track in ipod.Tracks)
 				Console.WriteLine("Track {0}: {1} / {2} / {3}, {4} artwork formats", track.DBId, track.Title, track.Artist, track.Album, track.Artwork.Count);

@@ -89,7 +89,7 @@ public class DeviceTests : IDisposable
 		File.Delete(DeviceFile("iTunes/iTunesDB"));
 
 		ITunesDatabaseLoader loader = new ITunesDatabaseLoader(Connect());
-		loader.LoadITunesDatabase();
+		loader.LoadDatabase();
 
 		Assert.Equal(new[] { "First Light", "River Song", "Night Drive" }, loader.Tracks.ConvertAll(track => track.Title));
 		Assert.Equal("Neon Roads", loader.Tracks[2].Artist);
@@ -103,13 +103,13 @@ public class DeviceTests : IDisposable
 	public void LoadRejectsAMissingOrEmptyITunesDBAndRemovesTheLock()
 	{
 		File.WriteAllText(DeviceFile("iTunes/iTunesLock"), "");
-		new ITunesDatabaseLoader(Connect()).LoadITunesDatabase();
+		new ITunesDatabaseLoader(Connect()).LoadDatabase();
 		Assert.False(File.Exists(DeviceFile("iTunes/iTunesLock")));
 
 		File.WriteAllBytes(DeviceFile("iTunes/iTunesDB"), new byte[0]);
-		Assert.Throws<InvalidIPodDriveException>(() => new ITunesDatabaseLoader(Connect()).LoadITunesDatabase());
+		Assert.Throws<InvalidIPodDriveException>(() => new ITunesDatabaseLoader(Connect()).LoadDatabase());
 		File.Delete(DeviceFile("iTunes/iTunesDB"));
-		Assert.Throws<InvalidIPodDriveException>(() => new ITunesDatabaseLoader(Connect()).LoadITunesDatabase());
+		Assert.Throws<InvalidIPodDriveException>(() => new ITunesDatabaseLoader(Connect()).LoadDatabase());
 	}
 
 	[Fact]
@@ -118,15 +118,15 @@ public class DeviceTests : IDisposable
 		File.Delete(DeviceFile("Artwork/ArtworkDB"));
 		IPod ipod = Connect();
 		ipod.DeviceInfo = new ArtworkFormatConfigReader(ipod.FileSystem);
-		new ArtworkDatabaseWriter(ipod).LoadITunesDatabase();
+		new ArtworkDatabaseWriter(ipod).LoadDatabase();
 		Assert.False(File.Exists(DeviceFile("Artwork/ArtworkDB")));
 
 		ArtworkFormatConfigReader deviceInfo = new ArtworkFormatConfigReader(ipod.FileSystem);
 		deviceInfo.LoadConfig();
 		ipod.DeviceInfo = deviceInfo;
-		new ArtworkDatabaseWriter(ipod).LoadITunesDatabase();
+		new ArtworkDatabaseWriter(ipod).LoadDatabase();
 		ArtworkDatabaseLoader loader = new ArtworkDatabaseLoader(ipod);
-		loader.LoadITunesDatabase();
+		loader.LoadDatabase();
 		Assert.True(File.Exists(DeviceFile("Artwork/ArtworkDB")));
 		Assert.Empty(loader.Albums);
 	}
