@@ -24,14 +24,14 @@ internal sealed partial class ArtworkDatabaseLoader : DeviceTaskBase
 
             // Both casts assume the file holds an images dataset and an albums dataset; any
             // failure falls to the catch below and leaves the album list partly built.
-            ArtworkImageDatabase imhaList = ((ArtworkImageRootElement)m_artdbRoot.GetDatasetOfType( ArtworkTableKind.Images ).GetElement()).GetImageLists();
+            ArtworkImageDatabase imageList = ((ArtworkImageRootElement)m_artdbRoot.GetDatasetOfType( ArtworkTableKind.Images ).GetElement()).GetImageLists();
             m_albumList = ((PlaylistIndexElement)m_artdbRoot.GetDatasetOfType( ArtworkTableKind.Albums ).GetElement()).GetAlbumLists();
 
-            foreach( IPodImage artwork in imhaList.GetImages() )
+            foreach( IPodImage artwork in imageList.GetImages() )
              artwork.SetSaveSlotSpaceAllocation( true );
 
             // Assign finally to the DataSets
-            m_albumList.AssignImages( imhaList );
+            m_albumList.AssignImages( imageList );
         }
         catch( Exception e )
         {

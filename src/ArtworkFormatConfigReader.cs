@@ -178,14 +178,14 @@ internal sealed partial class ArtworkFormatConfigReader : IDeviceInfo
 			matcher.Width = uint.Parse(node.SelectSingleNode("key[.='RenderWidth']").NextSibling.InnerText);
 			matcher.Height = uint.Parse(node.SelectSingleNode("key[.='RenderHeight']").NextSibling.InnerText);
 
-			string AnimFormat = node.SelectSingleNode("key[.='AnimationFormat']").NextSibling.InnerText;
+			string animationFormat = node.SelectSingleNode("key[.='AnimationFormat']").NextSibling.InnerText;
 
 			// Only non-animated formats are added; every format is stored as 16-bit RGB565
 			// whatever the device reports.
-			if (AnimFormat == "none")
+			if (animationFormat == "none")
 			{
 				Trace.WriteLine(string.Format("Adding support for format id {0}, {1}x{2}, animation: {3}",
-					format, matcher.Width, matcher.Height, AnimFormat));
+					format, matcher.Width, matcher.Height, animationFormat));
 				try
 				{
 					// The duplicate check uses the matcher's width and height, so a second format
@@ -210,7 +210,7 @@ internal sealed partial class ArtworkFormatConfigReader : IDeviceInfo
 			else
 			{
 				Trace.WriteLine(string.Format("Not adding support for format id {0}, {1}x{2}, animation: {3}"
-					, format, matcher.Width, matcher.Height, AnimFormat));
+					, format, matcher.Width, matcher.Height, animationFormat));
 			}
 
 		}
