@@ -30,8 +30,7 @@ internal sealed partial class ArtworkFormatConfigReader : IDeviceInfo
 		}
 		else
 		{
-			bool success = LoadAndSaveDeviceInfo();
-			if (!success)
+			if (!LoadAndSaveDeviceInfo())
 			{
 				return;
 			}

@@ -54,8 +54,6 @@ internal sealed partial class ITunesDatabaseLoader : DeviceTaskBase
 		}
 		try
 		{
-			System.Diagnostics.Stopwatch timer = new System.Diagnostics.Stopwatch();
-			timer.Start();
 			// Files ending in iTunesCDB are read with a different root type; the choice is by name
 			// only.
 			if (FilePath.EndsWith("iTunesCDB"))
@@ -67,7 +65,6 @@ internal sealed partial class ITunesDatabaseLoader : DeviceTaskBase
 				m_root = new iTunesDBRoot();
 			}
 			RebuildElement(m_root);
-			timer.Stop();
 			Trace.WriteLine(t.he(-1842942759) + DatabaseName + t.he(-1842942733) + m_root.VersionNumber);
 
 			// Get first child

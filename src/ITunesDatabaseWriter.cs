@@ -106,13 +106,11 @@ internal partial class ITunesDatabaseWriter
 			SQLiteCommand existsCommand = new SQLiteCommand(t.he(-1842956992), libraryConnection);
 			existsCommand.Parameters.Add(new SQLiteParameter(t.he(-1842960372)));
 
-			bool exists;
 			foreach (Track track in tracks)
 			{
 				existsCommand.Parameters[t.he(-1842960372)].Value = track.DBId;
 				// A track already stored by DBId is updated in place; any other is inserted.
-				exists = (long)existsCommand.ExecuteScalar() > 0;
-				if (!exists)
+				if ((long)existsCommand.ExecuteScalar() <= 0)
 				{
 					InsertTrack(track);
 				}
